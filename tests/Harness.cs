@@ -103,7 +103,10 @@ namespace EvroRix.Tests
                 if (!p.HasExited)
                 {
                     Process.Start("pkill", "-P " + p.Id).WaitForExit();
-                    p.Kill();
+                    if (!p.WaitForExit(2000))
+                    {
+                        p.Kill();
+                    }
                 }
             }
             return sb.ToString();
