@@ -1290,6 +1290,7 @@ namespace EvroRix
                 endpos = myString.IndexOf("</Gubun>",startpos+1);
 
                 find_str = myString.Substring(startpos+7, endpos-startpos-7);
+                replace_str = find_str;
 
                 if (find_str != "" && find_str.Contains("<"))
                 {

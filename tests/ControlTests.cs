@@ -34,8 +34,7 @@ namespace EvroRix.Tests
             Account("003", "123-456-789");
             Ledger("account|123-456-789|1234", "123456789|" + Day(-3) + "|1|가|100|0|", "123456789|" + Day(-2) + "|1|나|200|0|");
             Sql("INSERT INTO options VALUES ('실시간CMS_일자조정', '2')");
-            Call("SetBfDayNum");
-            Call("AutoCmsStart_New");
+            Pass();
             Assert.Contains("<sStartDate>" + Day(-2) + "</sStartDate>", File.ReadAllText(Path.Combine(Csa, "Junmun.txt")));
             Assert.Equal("나", Scalar("SELECT GROUP_CONCAT(gubun) FROM bank_log"));
 

@@ -76,6 +76,12 @@ namespace EvroRix.Tests
             return sw.ToString();
         }
 
+        // one pass of the loop: the look-back days, then the collection
+        public static string Pass()
+        {
+            return Call("SetBfDayNum") + Call("AutoCmsStart_New");
+        }
+
         // starts the built program as a user does and returns its output once it printed _sUntil
         public static string Run(string _sUntil, string _sFakeTime = null)
         {
