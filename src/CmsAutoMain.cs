@@ -789,7 +789,7 @@ namespace EvroRix
                 {
                     foreach (DataRow drRowCustomer in dataTable2.Rows)
                     {
-                        if (drRowCustomer["cms_acntnumber"].ToString().Equals(drRow["cmscode"].ToString()))
+                        if (drRowCustomer["cms_acntnumber"].ToString().Equals(drRow["cmscode"].ToString().Replace("-", "")))
                         {
                             drRow["ccode"] = drRowCustomer["ccode"];
                             drRow["comp_name"] = drRowCustomer["comp_name"];
