@@ -39,7 +39,7 @@ namespace EvroRix
             }
         }
 
-        // null on an error, which is written to the console when _bShowError is set
+        // with _bCatchError, null on an error (written to the console when _bShowError is set); else the error is thrown
         public DataTable GetDataTable(string _sQry, bool _bShowError, bool _bCatchError)
         {
             try
