@@ -364,6 +364,7 @@ namespace EvroRix
                 }
 
                 string[] temp = new string[6];
+                bool bModuleError = false;
                 string textLine = String.Empty;
                 sResult = String.Empty;
 
@@ -410,14 +411,20 @@ namespace EvroRix
                             {
                                 SetBankBookAutoYn(drBack, temp[2].ToString());
                             }
-                            return;
+                            bModuleError = true;
+                            break;
                         }
                     }
                 }
 
+                if (bModuleError)
+                {
+                    continue;
+                }
+
                 string[] arrayResult = Regex.Split(sResult, "<TABLE>");
 
-                if (arrayResult.Length < 1)
+                if (arrayResult.Length < 2)
                 {
                     Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " 계좌 조회결과가 형식에 맞지 않습니다.");
                     return;

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 using static EvroRix.Tests.Harness;
@@ -38,19 +39,27 @@ namespace EvroRix.Tests
         {
             Reset();
             Account("003", "123-456-789");
-            Ledger("account|123-456-789|9999");
-            Pass();
-            Assert.Equal("1 계좌 비밀번호가 맞지 않습니다.", Scalar("SELECT CONCAT(autoyn, ' ', automsg) FROM bankbook"));
-            Assert.Contains("[본사]에 등록된 연동계좌가 없습니다.", Pass());
+            Sql("INSERT INTO bankbook (nidx, ocode, name, bankcode, acntnumber, accountholder, pwd, buse)"
+                + " VALUES (2, 1, '저축계좌', '003', '222', '홍길동', 'cdPFImcoF5dQ8qFMXbWUaQ==', 1)");
+            Ledger("account|123-456-789|9999", "account|222|1234", "222|" + Day(0) + "|1|가나|100|0|");
+            Assert.Contains("[222] : 1건 수집", Pass());
+            Assert.Equal("1 계좌 비밀번호가 맞지 않습니다.", Scalar("SELECT CONCAT(autoyn, ' ', automsg) FROM bankbook WHERE nidx = 1"));
+            Assert.DoesNotContain("[123-456-789]", Pass());
 
             Sql("UPDATE bankbook SET autoyn = 0");
             File.Move(Path.Combine(Csa, "csa.exe"), Path.Combine(Csa, "csa.bak"));
             try
             {
                 Assert.Contains("은행계좌 접수오류 csa.exe 파일 없음", Pass());
+
+                // a module whose reply holds no table
+                File.WriteAllText(Path.Combine(Csa, "csa.exe"), "#!/bin/sh\nprintf '1\\r\\n' > \"$(dirname \"$0\")/result.txt\"\n");
+                Process.Start("chmod", "+x " + Path.Combine(Csa, "csa.exe")).WaitForExit();
+                Assert.Contains("계좌 조회결과가 형식에 맞지 않습니다.", Pass());
             }
             finally
             {
+                File.Delete(Path.Combine(Csa, "csa.exe"));
                 File.Move(Path.Combine(Csa, "csa.bak"), Path.Combine(Csa, "csa.exe"));
             }
         }
