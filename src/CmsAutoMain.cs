@@ -157,7 +157,7 @@ namespace EvroRix
                 {
                     if (IsValidateNumber(dt.Rows[0]["optvalue"].ToString()))
                     {
-                        m_iBfDayNum = int.Parse(dt.Rows[0]["optvalue"].ToString());
+                        int.TryParse(dt.Rows[0]["optvalue"].ToString(), out m_iBfDayNum);
                         m_iBfDayNum *= -1;
                     }
                 }
@@ -288,6 +288,7 @@ namespace EvroRix
                 Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " 계좌번호 : [" + drBack["acntnumber"] + "] 계좌조회중...");
 
                 sEdate = GVar.Db.GetMaxData("bankbook", "edate", "nidx = " + drBack["nidx"], false);
+                sEndDate = string.Empty;
                
                 sXml = CreateSendXML(drBack);
                 sXmlBack = CreateSendXML(drBack, true);
@@ -347,6 +348,7 @@ namespace EvroRix
                 {
                     p = System.Diagnostics.Process.Start(info);
                     p.WaitForExit();
+                    p.Close();
                 }
                 catch(Exception _ex)
                 {
