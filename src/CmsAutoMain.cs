@@ -14,7 +14,7 @@ namespace EvroRix
     public class CmsAutoMain
     {
         private static DataTable m_dtOffice = null;
-        private static DataTable m_dtBack;
+        private static DataTable m_dtBankbook;
 
         private static bool m_bPointManage = false; //포인트 관리 여부
 
@@ -249,7 +249,7 @@ namespace EvroRix
 
         private static void SetBankLog(int _iOcode)
         {
-            DataTable dataTable = null;
+            DataTable dtCollect = null;
             DataTable dtCmsCollect = null;
 
             string sQryExc = string.Empty;
@@ -280,18 +280,18 @@ namespace EvroRix
 
             sPath = AppDomain.CurrentDomain.BaseDirectory + @"\CSA\";
 
-            dataTable = GVar.Db.GetDataTable(SelectBankLog("-1", "", "", "", "", true, true, true), true, true);
-            for (int y = 0; y < m_dtBack.Rows.Count; y++)
+            dtCollect = GVar.Db.GetDataTable(SelectBankLog("-1", "", "", "", "", true, true, true), true, true);
+            for (int y = 0; y < m_dtBankbook.Rows.Count; y++)
             {
-                DataRow drBack = m_dtBack.Rows[y];
+                DataRow drBankbook = m_dtBankbook.Rows[y];
 
-                Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " 계좌번호 : [" + drBack["acntnumber"] + "] 계좌조회중...");
+                Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " 계좌번호 : [" + drBankbook["acntnumber"] + "] 계좌조회중...");
 
-                sEdate = GVar.Db.GetMaxData("bankbook", "edate", "nidx = " + drBack["nidx"], false);
+                sEdate = GVar.Db.GetMaxData("bankbook", "edate", "nidx = " + drBankbook["nidx"], false);
                 sEndDate = string.Empty;
                
-                sXml = CreateSendXML(drBack);
-                sXmlBack = CreateSendXML(drBack, true);
+                sXml = CreateSendXML(drBankbook);
+                sXmlBack = CreateSendXML(drBankbook, true);
 
                 sPathJum = sPath + @"\Junmun.txt";
 
@@ -365,7 +365,7 @@ namespace EvroRix
                     return;
                 }
 
-                string[] temp = new string[6];
+                string[] sErrorLines = new string[6];
                 bool bModuleError = false;
                 string textLine = String.Empty;
                 sResult = String.Empty;
@@ -387,7 +387,7 @@ namespace EvroRix
                                 {
                                     sResult = textLine;
 
-                                    temp[inx] = sResult;
+                                    sErrorLines[inx] = sResult;
 
                                     inx++;
 
@@ -398,20 +398,20 @@ namespace EvroRix
                                 }
                             }
 
-                            if(temp[1] == "-1400")
+                            if(sErrorLines[1] == "-1400")
                             {
-                                Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + temp[2]);
+                                Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + sErrorLines[2]);
                             }
                             else
                             {
                                 Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
-                                + string.Format("{0}\r\n{1}\r\n{2}\r\n{3}\r\n{4}\r\n{5}\r\n", temp[0], temp[1], temp[2], temp[3], temp[4], temp[5]));
+                                + string.Format("{0}\r\n{1}\r\n{2}\r\n{3}\r\n{4}\r\n{5}\r\n", sErrorLines[0], sErrorLines[1], sErrorLines[2], sErrorLines[3], sErrorLines[4], sErrorLines[5]));
                             }
 
                             //자동조회실패일 경우 자동 플래그 업데이트
-                            if (temp[1] == "-1200")
+                            if (sErrorLines[1] == "-1200")
                             {
-                                SetBankBookAutoYn(drBack, temp[2].ToString());
+                                SetBankBookAutoYn(drBankbook, sErrorLines[2].ToString());
                             }
                             bModuleError = true;
                             break;
@@ -438,24 +438,24 @@ namespace EvroRix
 
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(sResult);
-                XmlNodeList nodeTotalCount = doc.GetElementsByTagName("TABLE");
+                XmlNodeList nodeTable = doc.GetElementsByTagName("TABLE");
 
                 var nodeGubun = doc.GetElementsByTagName("Gubun");
                 var nodeSave = doc.GetElementsByTagName("Save");
                 var nodePay = doc.GetElementsByTagName("Pay");
                 var nodeBkOrder = doc.GetElementsByTagName("Order");
                 var nodeDate = doc.GetElementsByTagName("Date");
-                XmlNodeList nodeAdition = null;
+                XmlNodeList nodeAddition = null;
 
-                if (drBack["bankcode"].ToString() == "003")
+                if (drBankbook["bankcode"].ToString() == "003")
                 {
-                    nodeAdition = doc.GetElementsByTagName("Addition2");
+                    nodeAddition = doc.GetElementsByTagName("Addition2");
                 }
                 else if (Program.G_USERID == "custuser01" || Program.G_USERID == "custuser02")
                 {
-                    if (drBack["bankcode"].ToString() == "081")
+                    if (drBankbook["bankcode"].ToString() == "081")
                     {
-                        nodeAdition = doc.GetElementsByTagName("Gubun");
+                        nodeAddition = doc.GetElementsByTagName("Gubun");
                     }
                 }
 
@@ -476,7 +476,7 @@ namespace EvroRix
                                                 );
                 }
 
-                if (nodeTotalCount[0].InnerText == "")
+                if (nodeTable[0].InnerText == "")
                 {
                     continue;
                 }
@@ -487,32 +487,32 @@ namespace EvroRix
                     continue;
                 }
 
-                string text = string.Empty;
-                for (int i1 = 0; i1 < nodeBkOrder.Count; i1++)
+                string sAddition = string.Empty;
+                for (int iNode = 0; iNode < nodeBkOrder.Count; iNode++)
                 {
-                    DataRow dr = dataTable.NewRow();
+                    DataRow dr = dtCollect.NewRow();
 
-                    dr["gubun"] = nodeGubun[i1].InnerText;
-                    dr["save"] = ConvertToDouble(nodeSave[i1].InnerText.Replace(",", ""));
-                    dr["pay"] = ConvertToDouble(nodePay[i1].InnerText.Replace(",", ""));
-                    dr["bkorder"] = nodeBkOrder[i1].InnerText;
-                    dr["dealdate"] = nodeDate[i1].InnerText.Substring(0, 4)
-                                     + "-" + nodeDate[i1].InnerText.Substring(4, 2)
-                                     + "-" + nodeDate[i1].InnerText.Substring(6, 2);
-                    dr["number"] = drBack["acntnumber"];
+                    dr["gubun"] = nodeGubun[iNode].InnerText;
+                    dr["save"] = ConvertToDouble(nodeSave[iNode].InnerText.Replace(",", ""));
+                    dr["pay"] = ConvertToDouble(nodePay[iNode].InnerText.Replace(",", ""));
+                    dr["bkorder"] = nodeBkOrder[iNode].InnerText;
+                    dr["dealdate"] = nodeDate[iNode].InnerText.Substring(0, 4)
+                                     + "-" + nodeDate[iNode].InnerText.Substring(4, 2)
+                                     + "-" + nodeDate[iNode].InnerText.Substring(6, 2);
+                    dr["number"] = drBankbook["acntnumber"];
 
-                    if (nodeAdition != null && nodeAdition.Count != 0)
+                    if (nodeAddition != null && nodeAddition.Count != 0)
                     {
                         if (Program.G_USERID == "custuser01" || Program.G_USERID == "custuser02")
                         {
-                            if (drBack["bankcode"].ToString() == "081")
+                            if (drBankbook["bankcode"].ToString() == "081")
                             {
-                                text = nodeAdition[i1].InnerText;
-                                if (text != "")
+                                sAddition = nodeAddition[iNode].InnerText;
+                                if (sAddition != "")
                                 {
-                                    if (MjLib.DataVerify.IsNumeric(text.Replace("-", "")) == true)
+                                    if (MjLib.DataVerify.IsNumeric(sAddition.Replace("-", "")) == true)
                                     {
-                                        dr["cmscode"] = nodeAdition[i1].InnerText;
+                                        dr["cmscode"] = nodeAddition[iNode].InnerText;
                                     }
                                     else
                                     {
@@ -526,27 +526,27 @@ namespace EvroRix
                             }
                             else
                             {
-                                dr["cmscode"] = nodeAdition[i1].InnerText;
+                                dr["cmscode"] = nodeAddition[iNode].InnerText;
                             }
                         }
                         else
                         {
-                            dr["cmscode"] = nodeAdition[i1].InnerText;
+                            dr["cmscode"] = nodeAddition[iNode].InnerText;
                         }
                     }
                 
-                    dataTable.Rows.Add(dr);
+                    dtCollect.Rows.Add(dr);
                 }
 
-                if (dataTable.Rows.Count > 0)
+                if (dtCollect.Rows.Count > 0)
                 {
-                    sStartDate = dataTable.Rows[0]["dealdate"].ToString();
-                    sEndDate = dataTable.Rows[dataTable.Rows.Count - 1]["dealdate"].ToString();
+                    sStartDate = dtCollect.Rows[0]["dealdate"].ToString();
+                    sEndDate = dtCollect.Rows[dtCollect.Rows.Count - 1]["dealdate"].ToString();
 
-                    DataTable dataTable2 = GVar.Db.GetDataTable(
+                    DataTable dtStored = GVar.Db.GetDataTable(
                                                     SelectBankLog(""
-                                                    , drBack["bkname"].ToString()
-                                                    , drBack["acntnumber"].ToString()
+                                                    , drBankbook["bkname"].ToString()
+                                                    , drBankbook["acntnumber"].ToString()
                                                     , sStartDate
                                                     , sEndDate
                                                     , false
@@ -558,10 +558,10 @@ namespace EvroRix
                                                     );
 
                     bool bNew = true;
-                    foreach (DataRow drRowSub in dataTable.Rows)
+                    foreach (DataRow drRowSub in dtCollect.Rows)
                     {
                         bNew = true;
-                        foreach (DataRow drRowPrv in dataTable2.Rows)
+                        foreach (DataRow drRowPrv in dtStored.Rows)
                         {
                             if (drRowSub["dealdate"].ToString() == drRowPrv["dealdate"].ToString() && drRowSub["bkorder"].ToString() == drRowPrv["bkorder"].ToString())
                             {
@@ -572,7 +572,7 @@ namespace EvroRix
                         
                         if (bNew)
                         {
-                            InsertBankLog(drRowSub, drBack["bkname"].ToString(), drBack["acntnumber"].ToString(), drBack["nidx"].ToString());
+                            InsertBankLog(drRowSub, drBankbook["bkname"].ToString(), drBankbook["acntnumber"].ToString(), drBankbook["nidx"].ToString());
                         }
                     }
                 }
@@ -587,27 +587,27 @@ namespace EvroRix
                         }
                         else
                         {
-                            sQryExc = "UPDATE bankbook SET edate = '" + CnvSQLData(sEndDate) + "' WHERE nidx = " + drBack["nidx"];
+                            sQryExc = "UPDATE bankbook SET edate = '" + CnvSQLData(sEndDate) + "' WHERE nidx = " + drBankbook["nidx"];
 
                             GVar.Db.ExecuteNonQuery(sQryExc);
                         }
                     }
                     else
                     {
-                        sQryExc = "UPDATE bankbook SET edate = '" + CnvSQLData(sEndDate) + "' WHERE nidx = " + drBack["nidx"];
+                        sQryExc = "UPDATE bankbook SET edate = '" + CnvSQLData(sEndDate) + "' WHERE nidx = " + drBankbook["nidx"];
 
                         GVar.Db.ExecuteNonQuery(sQryExc);
                     }
 
                 }
 
-                Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " 계좌번호 : [" + drBack["acntnumber"] + "] : " + dataTable.Rows.Count.ToString() + "건 수집");
+                Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " 계좌번호 : [" + drBankbook["acntnumber"] + "] : " + dtCollect.Rows.Count.ToString() + "건 수집");
 
                 dtCmsCollect = null;
 
-                dtCmsCollect = dataTable.Copy();
+                dtCmsCollect = dtCollect.Copy();
 
-                dataTable.Clear();
+                dtCollect.Clear();
 
                 Refresh_Sheet_BankLog(_iOcode, dtCmsCollect);
 
@@ -631,13 +631,13 @@ namespace EvroRix
         private static void Refresh_Sheet_BankLog(int _iOcode, DataTable _dtCMS = null)
         {
             string sQry = string.Empty;
-            DataTable dataTable = null;
+            DataTable dtBankLog = null;
 
             sQry = SelectBankLog("", "", "", "", "", true, true, true);
 
             try
             {
-                dataTable = GVar.Db.GetDataTable(sQry, true, true);
+                dtBankLog = GVar.Db.GetDataTable(sQry, true, true);
             }
             catch (Exception err)
             {
@@ -645,14 +645,14 @@ namespace EvroRix
                 return;
             }
 
-            if (dataTable.Rows.Count == 0)
+            if (dtBankLog.Rows.Count == 0)
             {
                 return;
             }
 
             sQry = string.Empty;
 
-            foreach (DataRow drRow in dataTable.Rows)
+            foreach (DataRow drRow in dtBankLog.Rows)
             {
                 if (ConvertToInt(drRow["linkcode"].ToString()) != 0)
                 {
@@ -727,17 +727,17 @@ namespace EvroRix
 
             }
 
-            BankbookCmsRecvSave_Main(dataTable, _iOcode);
+            BankbookCmsRecvSave_Main(dtBankLog, _iOcode);
         }
 
-        private static void BankbookCmsRecvSave_Main(DataTable _dataTable, int _iOcode)
+        private static void BankbookCmsRecvSave_Main(DataTable _dtBankLog, int _iOcode)
         {
-            if (_dataTable == null)
+            if (_dtBankLog == null)
             {
                 return;
             }
 
-            if (_dataTable.Rows.Count == 0)
+            if (_dtBankLog.Rows.Count == 0)
             {
                 return;
             }
@@ -745,35 +745,35 @@ namespace EvroRix
             DataColumn dc = null;
             dc = new DataColumn("ccode", typeof(int));
             dc.DefaultValue = -1;
-            _dataTable.Columns.Add(dc);
+            _dtBankLog.Columns.Add(dc);
             dc = new DataColumn("comp_name", typeof(string));
-            _dataTable.Columns.Add(dc);
+            _dtBankLog.Columns.Add(dc);
             dc = new DataColumn("before_bal", typeof(double));
-            _dataTable.Columns.Add(dc);
+            _dtBankLog.Columns.Add(dc);
             dc = new DataColumn("dc", typeof(double));
             dc.DefaultValue = 0;
-            _dataTable.Columns.Add(dc);
+            _dtBankLog.Columns.Add(dc);
             dc = new DataColumn("cur_bal", typeof(double));
             dc.DefaultValue = 0;
-            _dataTable.Columns.Add(dc);
+            _dtBankLog.Columns.Add(dc);
             dc = new DataColumn("pt_index", typeof(int));
             dc.DefaultValue = 0;
-            _dataTable.Columns.Add(dc);
+            _dtBankLog.Columns.Add(dc);
             dc = new DataColumn("pt_cash", typeof(double));
             dc.DefaultValue = 0;
-            _dataTable.Columns.Add(dc);
+            _dtBankLog.Columns.Add(dc);
                        
             string sCms = string.Empty;
             string sQry = string.Empty;
 
-            for (int i = 0; i < _dataTable.Rows.Count; i++)
+            for (int i = 0; i < _dtBankLog.Rows.Count; i++)
             {
                 if(sCms != "")
                 {
                     sCms += ",";
                 }
 
-                sCms += "'" + CnvSQLData(_dataTable.Rows[i]["cmscode"].ToString().Replace("-", "")) + "'";
+                sCms += "'" + CnvSQLData(_dtBankLog.Rows[i]["cmscode"].ToString().Replace("-", "")) + "'";
 
             }
 
@@ -789,14 +789,14 @@ namespace EvroRix
             sQry += " GROUP BY code, REPLACE(cms_acntnumber, '-', '')";
             sQry += ", comp_name, cur_recvbl, pt_index, pt_cash";
 
-            DataTable dataTable2 = GVar.Db.GetDataTable(sQry, true, true);
+            DataTable dtCustomer = GVar.Db.GetDataTable(sQry, true, true);
 
             bool bmatching = false;
-            if (dataTable2 != null && dataTable2.Rows.Count > 0)
+            if (dtCustomer != null && dtCustomer.Rows.Count > 0)
             {
-                foreach (DataRow drRow in _dataTable.Rows)
+                foreach (DataRow drRow in _dtBankLog.Rows)
                 {
-                    foreach (DataRow drRowCustomer in dataTable2.Rows)
+                    foreach (DataRow drRowCustomer in dtCustomer.Rows)
                     {
                         if (drRowCustomer["cms_acntnumber"].ToString().Equals(drRow["cmscode"].ToString().Replace("-", "")))
                         {
@@ -819,9 +819,9 @@ namespace EvroRix
             }
 
             int iCnt = 0;
-            for (int i = 0; i < _dataTable.Rows.Count; i++)
+            for (int i = 0; i < _dtBankLog.Rows.Count; i++)
             {
-                DataRow drRow = _dataTable.Rows[i];
+                DataRow drRow = _dtBankLog.Rows[i];
 
                 if (
                     drRow["linkcode"].ToString() == "0"
@@ -953,7 +953,7 @@ namespace EvroRix
         {
             double dResult = 0;
             string sQry;
-            DataTable drLScroll;
+            DataTable dtCustomer;
 
             if (_code == "")
             {
@@ -963,12 +963,12 @@ namespace EvroRix
             sQry = " SELECT a.cur_arrear, a.cur_recvbl FROM customers as a";
             sQry += " WHERE a.code = " + int.Parse(_code).ToString();
 
-            drLScroll = GVar.Db.GetDataTable(sQry, true, true);
-            if (drLScroll.Rows.Count > 0)
+            dtCustomer = GVar.Db.GetDataTable(sQry, true, true);
+            if (dtCustomer.Rows.Count > 0)
             {
-                DataRow di = drLScroll.Rows[0];
-                double dcur_arrear = double.Parse(di["cur_arrear"].ToString());
-                dResult = double.Parse(di["cur_recvbl"].ToString());
+                DataRow drCustomer = dtCustomer.Rows[0];
+                double dcur_arrear = double.Parse(drCustomer["cur_arrear"].ToString());
+                dResult = double.Parse(drCustomer["cur_recvbl"].ToString());
             }
             else
             {
@@ -1028,12 +1028,12 @@ namespace EvroRix
                 eDate = CnvSQLData(_eDate);
             }
 
-                for (int i = 0; i < m_dtBack.Rows.Count; i++)
+                for (int i = 0; i < m_dtBankbook.Rows.Count; i++)
             {
-                DataRow drBack = m_dtBack.Rows[i];
+                DataRow drBankbook = m_dtBankbook.Rows[i];
 
-                sBknames += "'" + drBack["bkname"].ToString() + "',";
-                sNumbers += "'" + drBack["acntnumber"].ToString() + "',";
+                sBknames += "'" + drBankbook["bkname"].ToString() + "',";
+                sNumbers += "'" + drBankbook["acntnumber"].ToString() + "',";
             }
 
             if (_sBknames == "")
@@ -1089,7 +1089,7 @@ namespace EvroRix
 
         private static bool CmsCollect(DataRow _nRow)
         {
-            m_dtBack = null;
+            m_dtBankbook = null;
 
             string sQry = string.Empty;
 
@@ -1116,7 +1116,7 @@ namespace EvroRix
             
             try
             {
-                m_dtBack = GVar.Db.GetDataTable(sQry, true, true);
+                m_dtBankbook = GVar.Db.GetDataTable(sQry, true, true);
             }
             catch(Exception err)
             {
@@ -1125,12 +1125,12 @@ namespace EvroRix
             }
             
 
-            if (m_dtBack == null)
+            if (m_dtBankbook == null)
             {
                 return false;
             }
 
-            if (m_dtBack.Rows.Count == 0)
+            if (m_dtBankbook.Rows.Count == 0)
             {
                 return false;
             }
