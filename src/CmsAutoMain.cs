@@ -23,20 +23,16 @@ namespace EvroRix
         public static void CmsAutoStart()
         {
             int i = 0;
-            string stime = "20150101233000";
-            DateTime sTestTime = DateTime.ParseExact(stime, "yyyyMMddHHmmss",
+            DateTime sTestTime = DateTime.ParseExact("20150101233000", "yyyyMMddHHmmss",
                                       CultureInfo.InvariantCulture);
 
-            string etime = "20150101235959";
-            DateTime eTestTime = DateTime.ParseExact(etime, "yyyyMMddHHmmss",
+            DateTime eTestTime = DateTime.ParseExact("20150101235959", "yyyyMMddHHmmss",
                                     CultureInfo.InvariantCulture);
 
-            string stime1 = "20150101000000";
-            DateTime sTestTime1 = DateTime.ParseExact(stime1, "yyyyMMddHHmmss",
+            DateTime sTestTime1 = DateTime.ParseExact("20150101000000", "yyyyMMddHHmmss",
                                       CultureInfo.InvariantCulture);
 
-            string etime1 = "20150101003000";
-            DateTime eTestTime1 = DateTime.ParseExact(etime1, "yyyyMMddHHmmss",
+            DateTime eTestTime1 = DateTime.ParseExact("20150101003000", "yyyyMMddHHmmss",
                                     CultureInfo.InvariantCulture);
             bool chkTime = false;
             while (true)
@@ -467,7 +463,6 @@ namespace EvroRix
                 }
                 else
                 {
-                    sText = string.Empty;
                     sText = "\r\n\r\n날짜: " + DateTime.Now.ToString("yy-MM-dd_hh:mm:ss") + "\r\n" + sXmlBack + "\r\n"
                           + arrayResult[0] + sResult;
 
@@ -602,8 +597,6 @@ namespace EvroRix
                 }
 
                 Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " 계좌번호 : [" + drBankbook["acntnumber"] + "] : " + dtCollect.Rows.Count.ToString() + "건 수집");
-
-                dtCmsCollect = null;
 
                 dtCmsCollect = dtCollect.Copy();
 
@@ -967,7 +960,6 @@ namespace EvroRix
             if (dtCustomer.Rows.Count > 0)
             {
                 DataRow drCustomer = dtCustomer.Rows[0];
-                double dcur_arrear = double.Parse(drCustomer["cur_arrear"].ToString());
                 dResult = double.Parse(drCustomer["cur_recvbl"].ToString());
             }
             else
@@ -1160,7 +1152,7 @@ namespace EvroRix
             sTmpXML = "";
             sTmpXML += "<sCode>102</sCode>";			//작업코드
             sTmpXML += "<sName>내역조회</sName>"+ "";	//작업명
-            sTmpXML += "<bCode>"+(Program.ConvertToInt(dr["bankcode"])).ToString().Replace("88","26")+"</bCode>";	    //은행코드
+            sTmpXML += "<bCode>"+Program.ConvertToInt(dr["bankcode"]).ToString().Replace("88","26")+"</bCode>";	    //은행코드
             sTmpXML += "<bType>B</bType>";			    //업무구분 A:이체, Z:가상계좌조회, B:계좌조회, C:가상계좌생성
             sTmpXML += "<bName>" + dr["bkname"] + "</bName>";	//은행명
             sTmpXML += "<Idx>01</Idx>";                      //은행 Index
